@@ -1,0 +1,121 @@
+using System;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+
+namespace OutputUtils
+{
+    /// <summary>
+    /// Class to manage deciding when to retry a web request, along with showing requests
+    /// </summary>
+    internal static class WebRequestRetryer
+    {
+        // How many retries to attempt before throwing for the user to retry
+        private const int MaxRetries = 5;
+
+        /// <summary>Set error message box strings</summary>
+        /// <param name="title">title text</param>
+        /// <param name="body">body text</param>
+        public static void SetErrorText(string title, string body)
+        {
+            // These are shared by all callers and should be set before any request can fail.
+            _errorTitle = title;
+            _errorBody = body;
+        }
+
+        /// <summary>
+        /// Get data from a URI with retry logic
+        /// </summary>
+        /// <param name="request">request method that should be made</param>
+        /// <param name="cancelToken">CancellationToken to cancel</param>
+        /// <returns>HttpResponseMessage or null if the operation was cancelled</returns>
+        public static async Task<HttpResponseMessage> DoRequestAsync(Func<Task<HttpResponseMessage>> request, CancellationToken cancelToken)
+        {
+            for (var curRetryCount = 0; curRetryCount < MaxRetries; ++curRetryCount)
+            {
+                var isLastTry = curRetryCount == MaxRetries - 1;
+                try
+                {
+                    var returnMessage = await request().ConfigureAwait(false);
+                    // A success on the thread that showed the prompt releases ownership, so a
+                    // later failure prompts again.
+                    if (_masterThreadId == Environment.CurrentManagedThreadId) _masterThreadId = -1;
+                    return returnMessage;
+                }
+                catch (HttpRequestException)
+                {
+                    // The wait is 2^n seconds plus 0–1000 ms of jitter: 1–2, 2–3, 4–5 and 8–9 s.
+                    // Cancellation during the wait escapes as TaskCanceledException.
+                    if (!isLastTry) await Task.Delay((1 << curRetryCount) * 1000 + new Random().Next(1001), cancelToken);
+                }
+                catch (TaskCanceledException)
+                {
+                    // A TaskCanceledException without token cancellation is a timeout, so it is
+                    // retried like a network failure.
+                    if (!cancelToken.IsCancellationRequested && !isLastTry) await Task.Delay((1 << curRetryCount) * 1000 + new Random().Next(1001), cancelToken);
+                }
+                catch
+                {
+                    // any other exceptions should just entirely escape out
+                    isLastTry = true;
+                }
+
+                // Otherwise let this go through the whole loop
+                if (cancelToken.IsCancellationRequested) break;
+
+                if (isLastTry)
+                {
+                    // Other threads block here while the owner's box is open, then reuse its
+                    // answer.
+                    ShowOrWaitForErrorMessageBox();
+                    if (_shouldRetry)
+                    {
+                        // The loop's ++ then makes this 1, so later rounds make 4 attempts, with
+                        // waits starting at 2 s.
+                        curRetryCount = 0;
+                    }
+                    else
+                    {
+                        break;
+                    }
+                }
+            }
+
+            // Reached when cancelled or when the user chose not to retry.
+            return null;
+        }
+
+        /// <summary>
+        /// Show a dialog box to the user with options retry or cancel, or wait
+        /// until another thread has shown one for them, waiting for a response.
+        /// Display code which handles the errors from the web request - should
+        /// not include the prefix "Error: "
+        /// </summary>
+        private static void ShowOrWaitForErrorMessageBox()
+        {
+            lock (ThreadLock)
+            {
+                // Show a new message box if there's:
+                // 1. No master thread yet, OR
+                // 2. This thread already was the master thread and attempted again.
+                if (_masterThreadId == -1 || _masterThreadId == Environment.CurrentManagedThreadId)
+                {
+                    _masterThreadId = Environment.CurrentManagedThreadId;
+                    _shouldRetry = MessageBox.Show(_errorBody, _errorTitle,
+                        MessageBoxButton.YesNo) == MessageBoxResult.Yes;
+                }
+            }
+        }
+
+        /// <summary>
+        /// -1 means no thread currently owns the prompt.
+        /// </summary>
+        private static int _masterThreadId = -1;
+        private static readonly object ThreadLock = new object();
+
+        private static bool _shouldRetry;
+        private static string _errorTitle;
+        private static string _errorBody;
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+using System.Windows;
+using Teams.Graph;
+using CommonManagedRes;
+using PluginCommon;
+using System.Windows.Controls;
+using String = System.String;
+using Teams.ViewModels;
+using PluginCommon.UI;
+using Microsoft.Graph;
+using Microsoft.Kiota.Abstractions.Serialization;
+using Teams.Dialogs;
+
+namespace Teams.Dialogs
+{
+    internal partial class ShareDialogContent : PluginDialogContent
+    {
+        private readonly ShareDialogViewModel _model;
+
+        public ShareDialogContent(ShareDialogViewModel model)
+        {
+            _model = model;
+            // DataContext is assigned before InitializeComponent so the XAML bindings resolve
+            // against the model from the start.
+            DataContext = model;
+
+            InitializeComponent();
+
+            Loaded += OnLoaded;
+        }
+
+        private void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            // InitialRefreshCommand must be assigned before the view loads. It runs once the
+            // control is in the visual tree.
+            _model.InitialRefreshCommand.Execute(null);
+        }
+    }
+}
