@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Windows;
 using System.Threading.Tasks;
-using ObsaDex.ExtensibilityFramework.Plugins.Output;
+using TechSmith.ExtensibilityFramework.Plugins.Output;
 using Teams.Dialogs;
 using Teams.ViewModels;
 using System.Collections.Generic;

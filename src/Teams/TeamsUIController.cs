@@ -1,9 +1,11 @@
-using CommonManagedRes;
+using Teams.Properties;
 using Microsoft.Graph.Models.ODataErrors;
 using Teams.Dialogs;
 using Teams.Graph;
 using Teams.ViewModels;
 using Microsoft.Identity.Client;
+using OutputCommon.UI;
+using OutputUtils;
 using PluginCommon.UI;
 using PluginCommon.Utils;
 using System;
@@ -124,7 +126,7 @@ namespace Teams
       var shareContent = new ShareDialogContent(viewModel);
       try
       {
-        return PluginDialog.ShowPluginDialog(shareContent, parentWindow) == PluginDialogResult.OK;
+        return PluginDialog.ShowPluginDialog(shareContent, parentWindow) == PluginDialogResult.FirstButtonPressed;
       }
       catch (System.Exception)
       {
@@ -175,7 +177,7 @@ namespace Teams
           return new OutputResultInfo()
           {
             Result = OutputResult.Success,
-            Message = CultureInfo.InvariantCulture.CIFormat(PluginResources.Teams_DoneMessage, destinationName),
+            Message = CultureInfo.InvariantCulture.CIFormat(Resources.DoneMessage, destinationName),
             OpenOutputDestinationAction = () => System.Diagnostics.Process.Start(
                                                     new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true }),
             ClipboardData = url,
@@ -192,7 +194,7 @@ namespace Teams
         return new OutputResultInfo()
         {
           Result = OutputResult.Error,
-          Message = CultureInfo.InvariantCulture.CIFormat(PluginResources.Teams_Error, "\n\n" + ex.Error?.Code +
+          Message = CultureInfo.InvariantCulture.CIFormat(Resources.Error, "\n\n" + ex.Error?.Code +
                                                                                                   "\n\n" + ex.Error?.Message +
                                                                                                   "\n\n" + ex.StackTrace)
         };
@@ -202,7 +204,7 @@ namespace Teams
         return new OutputResultInfo()
         {
           Result = OutputResult.Error,
-          Message = CultureInfo.InvariantCulture.CIFormat(PluginResources.Teams_Error, ex.Message + "\n\n" + ex.StackTrace)
+          Message = CultureInfo.InvariantCulture.CIFormat(Resources.Error, ex.Message + "\n\n" + ex.StackTrace)
         };
       }
 
@@ -263,7 +265,7 @@ namespace Teams
     /// </summary>
     private async Task SignOutAsync()
     {
-      await _teamsClientApplication.SignOutAsync(clearToken: true);
+      await _teamsClientApplication.SignOutAsync(clearCache: true);
       _preferencesManager.ResetPreferences();
       _signInAndShowDialog = true;
     }

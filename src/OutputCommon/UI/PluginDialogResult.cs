@@ -3,7 +3,7 @@ namespace OutputCommon.UI
     /// <summary>
     /// The result of the interaction with the Output's plug-in dialog.
     /// </summary>
-    internal enum PluginDialogResult
+    public enum PluginDialogResult
     {
         /// <summary>
         /// The UX is closed with no known specific action.

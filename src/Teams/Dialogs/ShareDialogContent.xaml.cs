@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using Teams.Graph;
-using CommonManagedRes;
+using Teams.Properties;
 using PluginCommon;
 using System.Windows.Controls;
 using String = System.String;

@@ -4,38 +4,39 @@ using System.Windows.Data;
 using System.Collections.Generic;
 using WPFCommonViewModel.Command;
 using PluginCommon.UI;
+using OutputCommon.UI;
 using System.Globalization;
 using WPFCommonViewModel;
 using System.Windows.Input;
 using Teams.ViewModels;
-using CommonManagedRes;
+using Teams.Properties;
 
 namespace Teams.Dialogs
 {
     /// <summary>
     /// The Share button is enabled only while ReadyToShare is true. Sign out closes the dialog with
-    /// PluginDialogResult.SignOut.
+    /// PluginDialogResult.ThirdButtonPressed.
     /// </summary>
     internal sealed class ShareDialogViewModel : PluginDialogViewModel
     {
         public ShareDialogViewModel(Action helpButtonAction, Func<System.Threading.Tasks.Task> signOutAction)
         {
-            WindowTitle = PluginResources.Teams_ShareWindowTitle;
+            WindowTitle = Resources.ShareWindowTitle;
 
             HelpButtonCommand = new RelayCommand(helpButtonAction);
 
             // CanExecute reads ReadyToShare. Its setter forces a requery, so the button updates
             // without waiting for user input.
-            Buttons.Add(new PluginButtonViewModel(PluginResources.ButtonTextShareNoAccel, isDefaultButton: true,
-                command: new RelayCommand(() => RequestCloseDialog(PluginDialogResult.OK), () => ReadyToShare)));
-            Buttons.Add(new PluginButtonViewModel(PluginResources.CancelButtonTextNoAccel,
-                command: new RelayCommand(() => RequestCloseDialog(PluginDialogResult.Cancel))));
+            Buttons.Add(new PluginButtonViewModel(Resources.ShareButtonText, isDefaultButton: true,
+                command: new RelayCommand(() => RequestCloseDialog(PluginDialogResult.FirstButtonPressed), () => ReadyToShare)));
+            Buttons.Add(new PluginButtonViewModel(Resources.CancelButtonText,
+                command: new RelayCommand(() => RequestCloseDialog(PluginDialogResult.SecondButtonPressed))));
 
             // The dialog closes only after the sign-out task has completed.
             SignOutCommand = new RelayCommand(async () =>
             {
                 await signOutAction();
-                RequestCloseDialog(PluginDialogResult.SignOut);
+                RequestCloseDialog(PluginDialogResult.ThirdButtonPressed);
             });
 
         }
@@ -166,7 +167,7 @@ namespace Teams.Dialogs
                 if (value.Count == 0)
                 {
                     var emptyChat = new TeamsChat();
-                    emptyChat.Members.Add(new TeamsChatMember { DisplayName = PluginResources.Teams_NoRecentChatsFound, Id = null });
+                    emptyChat.Members.Add(new TeamsChatMember { DisplayName = Resources.NoRecentChatsFound, Id = null });
                     value.Add(emptyChat);
                 }
                 SetProperty(ref _chats, value);
