@@ -2,12 +2,15 @@ using Microsoft.Graph;
 using Microsoft.Graph.Drives.Item.Items.Item.CreateUploadSession;
 using Microsoft.Graph.Drives.Item.Items.Item.Invite;
 using Microsoft.Graph.Models;
+using Microsoft.Kiota.Abstractions.Authentication;
+using Microsoft.Kiota.Http.HttpClientLibrary;
 using OutputUtils;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -128,8 +131,11 @@ namespace Teams
 
 			using (var fileStream = File.OpenRead(localFilePath))
 			{
-				// The upload URL is pre-authenticated, so the task sends the slices without the Graph token.
-				var uploadTask = new LargeFileUploadTask<DriveItem>(uploadSession, fileStream, UploadSliceSize);
+				// The upload URL is pre-authenticated, so the slices go without the Graph token, through Graph's
+				// middleware over the framework's HTTP handler.
+				var uploadAdapter = new HttpClientRequestAdapter(new AnonymousAuthenticationProvider(),
+					httpClient: GraphClientFactory.Create(finalHandler: new HttpClientHandler()));
+				var uploadTask = new LargeFileUploadTask<DriveItem>(uploadSession, fileStream, UploadSliceSize, uploadAdapter);
 				var result = await uploadTask.UploadAsync(uploadProgress, cancellationToken: cancelToken);
 				return result.ItemResponse;
 			}
