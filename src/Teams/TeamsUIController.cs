@@ -278,6 +278,7 @@ namespace Teams
     {
       try
       {
+        _viewModel.TeamsDestination = destinationType;
         switch (destinationType)
         {
           case TeamsDestinationType.Chat:
