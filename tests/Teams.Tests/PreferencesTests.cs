@@ -52,7 +52,7 @@ namespace Teams.Tests
 		}
 
 		[Fact]
-		public void UnreadableFileGivesDefaults()
+		public void UnreadableFileGivesDefaultsAndUnwritableOneFalse()
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(_path));
 			File.WriteAllText(_path, "not xml");
@@ -61,6 +61,7 @@ namespace Teams.Tests
 
 			Assert.Null(preferences.UserId);
 			Assert.Equal(TeamsDestinationType.Channel, preferences.TeamsDestination);
+			Assert.False(new PreferencesManager<Preferences>(Path.Combine(_path, "TeamSettings.xml")).Write());
 		}
 	}
 }

@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using OutputUtils;
+using PluginCommon.Utils;
 using Teams.ViewModels;
 using Xunit;
 
@@ -27,6 +28,30 @@ namespace Teams.Tests
 			Assert.Equal("Ann, Bob", TeamsChat.GetChatNameString(null, members, "me"));
 			Assert.Equal("Me", TeamsChat.GetChatNameString("", new List<TeamsChatMember> { members[1] }, "me"));
 			Assert.Equal("", TeamsChat.GetChatNameString(null, null, "me"));
+		}
+
+		[Fact]
+		public void PropertyChangedOnlyWhenTheValueChanges()
+		{
+			var chat = new TeamsChat();
+			var changes = new List<string>();
+			chat.PropertyChanged += (sender, e) => changes.Add(e.PropertyName);
+
+			chat.Members = chat.Members;
+			chat.Members = new List<TeamsChatMember>();
+
+			Assert.Equal(new[] { "Members" }, changes);
+		}
+
+		[Fact]
+		public void HelpLinkFollowsTheServerEnvironment()
+		{
+			var staging = RedirectBuilder.GetRedirectUrl(Server.FromString("staging"), "HELP_TEAMS", "Screen Recorder", "23.1.0");
+			var unknown = RedirectBuilder.GetRedirectUrl(Server.FromString("elsewhere"), "HELP_TEAMS", "p", "1");
+
+			Assert.StartsWith(Server.Staging.RedirectBase, staging);
+			Assert.EndsWith("target=HELP_TEAMS&product=Screen%20Recorder&ver=23.1.0", staging);
+			Assert.StartsWith(Server.Production.RedirectBase, unknown);
 		}
 
 		[Fact]
