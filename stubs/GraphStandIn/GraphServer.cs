@@ -185,7 +185,7 @@ namespace GraphStandIn
 			}
 			if (method == "GET" && Match(rawPath, @"^/v1\.0/teams/([^/]+)/channels$", out var ids))
 			{
-				var team = Find(Teams, t => t.Id == ids[0]);
+				var team = Teams.FirstOrDefault(t => t.Id == ids[0]);
 				return team == null ? NotFound() : (200, List(team.Channels.Select(channel =>
 					new JsonObject { ["id"] = channel.Id, ["displayName"] = channel.DisplayName })));
 			}
@@ -195,8 +195,8 @@ namespace GraphStandIn
 			}
 			if (method == "GET" && Match(rawPath, @"^/v1\.0/teams/([^/]+)/channels/([^/]+)/filesFolder$", out ids))
 			{
-				var team = Find(Teams, t => t.Id == ids[0]);
-				var channel = team == null ? null : Find(team.Channels, c => c.Id == ids[1]);
+				var team = Teams.FirstOrDefault(t => t.Id == ids[0]);
+				var channel = team == null ? null : team.Channels.FirstOrDefault(c => c.Id == ids[1]);
 				return channel == null ? NotFound() : (200, ItemJson(ChannelFolder(team, channel), "drive-" + team.Id));
 			}
 			if (method == "GET" && rawPath == "/v1.0/me/drive")
@@ -214,13 +214,13 @@ namespace GraphStandIn
 			}
 			if (method == "POST" && Match(rawPath, @"^/v1\.0/teams/([^/]+)/channels/([^/]+)/messages$", out ids))
 			{
-				var team = Find(Teams, t => t.Id == ids[0] && t.MemberIds.Contains(_meId));
-				var channel = team == null ? null : Find(team.Channels, c => c.Id == ids[1]);
+				var team = Teams.FirstOrDefault(t => t.Id == ids[0] && t.MemberIds.Contains(_meId));
+				var channel = team == null ? null : team.Channels.FirstOrDefault(c => c.Id == ids[1]);
 				return channel == null ? NotFound() : Post(channel.Messages, channel.Id, json);
 			}
 			if (method == "POST" && Match(rawPath, @"^/v1\.0/chats/([^/]+)/messages$", out ids))
 			{
-				var chat = Find(Chats, c => c.Id == ids[0] && c.MemberIds.Contains(_meId));
+				var chat = Chats.FirstOrDefault(c => c.Id == ids[0] && c.MemberIds.Contains(_meId));
 				if (chat == null)
 				{
 					return NotFound();
@@ -248,7 +248,7 @@ namespace GraphStandIn
 					["@odata.type"] = "#microsoft.graph.aadUserConversationMember",
 					["id"] = chat.Id + "_" + userId,
 					["userId"] = userId,
-					["displayName"] = Find(Users, user => user.Id == userId)?.DisplayName,
+					["displayName"] = Users.FirstOrDefault(user => user.Id == userId)?.DisplayName,
 				}).ToArray());
 			}
 			if (expand.Contains("lastMessagePreview") && chat.LastMessageDateTime != null)
@@ -349,7 +349,7 @@ namespace GraphStandIn
 			foreach (var recipient in body["recipients"].AsArray())
 			{
 				var userId = (string)recipient["objectId"];
-				if (Find(Users, user => user.Id == userId) == null)
+				if (Users.FirstOrDefault(user => user.Id == userId) == null)
 				{
 					return Error(400, "invalidRequest", "Unknown recipient " + userId);
 				}
@@ -397,8 +397,6 @@ namespace GraphStandIn
 			groups = match.Groups.Cast<Group>().Skip(1).Select(group => group.Value).ToArray();
 			return match.Success;
 		}
-
-		static T Find<T>(IEnumerable<T> items, Func<T, bool> predicate) where T : class => items.FirstOrDefault(predicate);
 
 		static JsonObject List(IEnumerable<JsonObject> items) => new JsonObject { ["value"] = new JsonArray(items.Cast<JsonNode>().ToArray()) };
 

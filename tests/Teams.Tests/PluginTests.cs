@@ -31,6 +31,7 @@ namespace Teams.Tests
 			Assert.Equal("Microsoft Teams", plugin.Name);
 			Assert.Equal("{5147F54B-C590-4666-9EC4-DBAF293C9061}", plugin.Id);
 			Assert.Equal(16, plugin.PluginIcon.Width);
+			Assert.Equal("{0} shared to Microsoft Teams.", Teams.Properties.Resources.DoneMessage);
 			var output = Assert.IsType<TeamsOutput>(Assert.Single(modules));
 			Assert.True(output.CanCancel);
 			Assert.True(output.CanReportProgress);
