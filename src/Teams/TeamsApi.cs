@@ -28,6 +28,10 @@ namespace Teams
 		const int UploadSliceSize = 10 * 320 * 1024;
 
 		readonly GraphServiceClient _graphServiceClient;
+		// The upload URL is pre-authenticated, so the slices go without the Graph token, through Graph's
+		// middleware over the framework's HTTP handler.
+		readonly HttpClientRequestAdapter _uploadAdapter = new HttpClientRequestAdapter(new AnonymousAuthenticationProvider(),
+			httpClient: GraphClientFactory.Create(finalHandler: new HttpClientHandler()));
 
 		public TeamsApi(GraphServiceClient graphServiceClient)
 		{
@@ -131,11 +135,7 @@ namespace Teams
 
 			using (var fileStream = File.OpenRead(localFilePath))
 			{
-				// The upload URL is pre-authenticated, so the slices go without the Graph token, through Graph's
-				// middleware over the framework's HTTP handler.
-				var uploadAdapter = new HttpClientRequestAdapter(new AnonymousAuthenticationProvider(),
-					httpClient: GraphClientFactory.Create(finalHandler: new HttpClientHandler()));
-				var uploadTask = new LargeFileUploadTask<DriveItem>(uploadSession, fileStream, UploadSliceSize, uploadAdapter);
+				var uploadTask = new LargeFileUploadTask<DriveItem>(uploadSession, fileStream, UploadSliceSize, _uploadAdapter);
 				var result = await uploadTask.UploadAsync(uploadProgress, cancellationToken: cancelToken);
 				return result.ItemResponse;
 			}
