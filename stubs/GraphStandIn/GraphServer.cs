@@ -185,7 +185,7 @@ namespace GraphStandIn
 			}
 			if (method == "GET" && Match(rawPath, @"^/v1\.0/teams/([^/]+)/channels$", out var ids))
 			{
-				var team = Teams.FirstOrDefault(t => t.Id == ids[0]);
+				var team = MyTeam(ids[0]);
 				return team == null ? NotFound() : (200, List(team.Channels.Select(channel =>
 					new JsonObject { ["id"] = channel.Id, ["displayName"] = channel.DisplayName })));
 			}
@@ -195,8 +195,8 @@ namespace GraphStandIn
 			}
 			if (method == "GET" && Match(rawPath, @"^/v1\.0/teams/([^/]+)/channels/([^/]+)/filesFolder$", out ids))
 			{
-				var team = Teams.FirstOrDefault(t => t.Id == ids[0]);
-				var channel = team == null ? null : team.Channels.FirstOrDefault(c => c.Id == ids[1]);
+				var team = MyTeam(ids[0]);
+				var channel = team?.Channels.FirstOrDefault(c => c.Id == ids[1]);
 				return channel == null ? NotFound() : (200, ItemJson(ChannelFolder(team, channel), "drive-" + team.Id));
 			}
 			if (method == "GET" && rawPath == "/v1.0/me/drive")
@@ -214,8 +214,7 @@ namespace GraphStandIn
 			}
 			if (method == "POST" && Match(rawPath, @"^/v1\.0/teams/([^/]+)/channels/([^/]+)/messages$", out ids))
 			{
-				var team = Teams.FirstOrDefault(t => t.Id == ids[0] && t.MemberIds.Contains(_meId));
-				var channel = team == null ? null : team.Channels.FirstOrDefault(c => c.Id == ids[1]);
+				var channel = MyTeam(ids[0])?.Channels.FirstOrDefault(c => c.Id == ids[1]);
 				return channel == null ? NotFound() : Post(channel.Messages, channel.Id, json);
 			}
 			if (method == "POST" && Match(rawPath, @"^/v1\.0/chats/([^/]+)/messages$", out ids))
@@ -230,6 +229,9 @@ namespace GraphStandIn
 			}
 			return Error(400, "BadRequest", "Unsupported request: " + method + " " + rawPath);
 		}
+
+		/// <summary>A team the signed-in user belongs to; others are not found, as in Graph.</summary>
+		Team MyTeam(string teamId) => Teams.FirstOrDefault(team => team.Id == teamId && team.MemberIds.Contains(_meId));
 
 		JsonObject ChatJson(Chat chat, string query)
 		{
