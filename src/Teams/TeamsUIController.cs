@@ -73,12 +73,14 @@ namespace Teams
 
         if (await _teamsClientApplication.SignInAsync())
         {
-          // Identity is recorded only when none is stored. The check above clears it whenever a
-          // different account is signed in.
-          if (preferences.UserId == null)
+          // Identity is recorded when none is stored, or when the account that signed in is not the
+          // stored one (the check above is skipped when nobody was signed in); the organization
+          // name is then fetched again for that account.
+          if (preferences.UserId == null || preferences.UserPrincipalName != _teamsClientApplication.UserPrincipalName)
           {
             preferences.UserPrincipalName = _teamsClientApplication.UserPrincipalName;
             preferences.UserId = _teamsClientApplication.UserId;
+            preferences.OrganizationName = null;
           }
           // The organization name is fetched once and then reused from preferences.
           preferences.OrganizationName = preferences.OrganizationName ??
@@ -328,9 +330,10 @@ namespace Teams
                   // User must not be part of a team. We still want to display all other
                   // dialog information so the user can still upload to chats.
                 }
-                catch (Exception)
+                catch (Exception ex) when (!(ex is MsalUiRequiredException))
                 {
-                  // Unhandled exception when user is not part of any groups at all
+                  // Unhandled exception when user is not part of any groups at all. A sign-in that
+                  // needs the user again goes on to the sign-out below.
                 }
                 _viewModel.LoadingTeams = false;
               }

@@ -18,9 +18,8 @@ namespace Teams.ViewModels
 
 		public override int GetHashCode()
 		{
-			// The hash does not follow Id, so equal channels can hash differently in hashed
-			// collections.
-			return base.GetHashCode();
+			// Follows Id, like Equals, so equal channels hash alike in hashed collections.
+			return Id?.GetHashCode() ?? 0;
 		}
 
 		public override string ToString()

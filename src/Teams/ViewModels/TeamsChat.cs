@@ -66,7 +66,7 @@ namespace Teams.ViewModels
 
     public override int GetHashCode()
     {
-      return base.GetHashCode();
+      return Id?.GetHashCode() ?? 0;
     }
 
     public override string ToString()
