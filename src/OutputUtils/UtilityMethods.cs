@@ -21,8 +21,7 @@ namespace OutputUtils
         /// <param name="window">window to suppress cookies for</param>
         /// <remarks>
         /// In WPF, there is no way to change the "disable persistence" option on a web browser control, which makes it useless
-        /// for sites that rely on cookies. This method tells IE to stop caching cookies for this control without affecting other
-        /// browser control instances.
+        /// for sites that rely on cookies. This method tells IE to stop caching cookies for the browser controls of this process.
         /// </remarks>
         public static void SuppressCookiePersistence(Window window)
         {
@@ -31,10 +30,9 @@ namespace OutputUtils
             var pValue = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(int)));
             Marshal.StructureToPtr(disableCookiePersistence, pValue, true);
 
-            // This is IntPtr.Zero until the window's native handle has been created.
-            var browserProcessHandle = new WindowInteropHelper(window).Handle;
-            // The result is discarded, so a failure to set the option goes unreported.
-            _ = NativeMethods.InternetSetOption(browserProcessHandle, 81, pValue, 4); // 81 = INTERNET_OPTION_SUPPRESS_BEHAVIOR, 4 = sizeof(int)
+            // The option applies to the whole process and takes no internet handle; a window handle
+            // would make the call fail. The result is discarded, so a failure goes unreported.
+            _ = NativeMethods.InternetSetOption(IntPtr.Zero, 81, pValue, 4); // 81 = INTERNET_OPTION_SUPPRESS_BEHAVIOR, 4 = sizeof(int)
             Marshal.FreeCoTaskMem(pValue);
         }
 
@@ -113,7 +111,8 @@ namespace OutputUtils
         /// <summary>
         /// Gets the product version of the hosting process.
         /// </summary>
-        /// <returns>major.minor.build version, or an empty string if the main module is unavailable</returns>
+        /// <returns>major.minor.build version (major.minor when it has two parts), or an empty string if the main module or a
+        /// readable version is unavailable</returns>
         public static string GetProductVersion()
         {
             var mainModule = Process.GetCurrentProcess().MainModule;
@@ -122,8 +121,13 @@ namespace OutputUtils
                 return string.Empty;
             }
 
-            var version = new Version(mainModule.FileVersionInfo.ProductVersion);
-            return version.ToString(3);
+            // A text suffix such as "-beta" is dropped.
+            if (!Version.TryParse(mainModule.FileVersionInfo.ProductVersion?.Split(' ', '-', '+')[0], out var version))
+            {
+                return string.Empty;
+            }
+
+            return version.ToString(version.Build < 0 ? 2 : 3);
         }
     }
 }

@@ -32,58 +32,69 @@ namespace OutputUtils
         /// <returns>HttpResponseMessage or null if the operation was cancelled</returns>
         public static async Task<HttpResponseMessage> DoRequestAsync(Func<Task<HttpResponseMessage>> request, CancellationToken cancelToken)
         {
-            for (var curRetryCount = 0; curRetryCount < MaxRetries; ++curRetryCount)
+            // Identifies this call as the owner of the prompt; a thread id would not, since the
+            // awaits below resume on arbitrary pool threads.
+            var callId = Interlocked.Increment(ref _lastCallId);
+            try
             {
-                var isLastTry = curRetryCount == MaxRetries - 1;
-                try
+                for (var curRetryCount = 0; curRetryCount < MaxRetries; ++curRetryCount)
                 {
-                    var returnMessage = await request().ConfigureAwait(false);
-                    // A success on the thread that showed the prompt releases ownership, so a
-                    // later failure prompts again.
-                    if (_masterThreadId == Environment.CurrentManagedThreadId) _masterThreadId = -1;
-                    return returnMessage;
-                }
-                catch (HttpRequestException)
-                {
-                    // The wait is 2^n seconds plus 0–1000 ms of jitter: 1–2, 2–3, 4–5 and 8–9 s.
-                    // Cancellation during the wait escapes as TaskCanceledException.
-                    if (!isLastTry) await Task.Delay((1 << curRetryCount) * 1000 + new Random().Next(1001), cancelToken);
-                }
-                catch (TaskCanceledException)
-                {
-                    // A TaskCanceledException without token cancellation is a timeout, so it is
-                    // retried like a network failure.
-                    if (!cancelToken.IsCancellationRequested && !isLastTry) await Task.Delay((1 << curRetryCount) * 1000 + new Random().Next(1001), cancelToken);
-                }
-                catch
-                {
-                    // any other exceptions should just entirely escape out
-                    isLastTry = true;
+                    var isLastTry = curRetryCount == MaxRetries - 1;
+                    try
+                    {
+                        var returnMessage = await request().ConfigureAwait(false);
+                        return returnMessage;
+                    }
+                    catch (HttpRequestException)
+                    {
+                        // The wait is 2^n seconds plus 0–1000 ms of jitter: 1–2, 2–3, 4–5 and 8–9 s.
+                        // Cancellation during the wait escapes as TaskCanceledException.
+                        if (!isLastTry) await Task.Delay((1 << curRetryCount) * 1000 + new Random().Next(1001), cancelToken);
+                    }
+                    catch (TaskCanceledException)
+                    {
+                        // A TaskCanceledException without token cancellation is a timeout, so it is
+                        // retried like a network failure.
+                        if (!cancelToken.IsCancellationRequested && !isLastTry) await Task.Delay((1 << curRetryCount) * 1000 + new Random().Next(1001), cancelToken);
+                    }
+                    catch
+                    {
+                        // any other exceptions should just entirely escape out
+                        throw;
+                    }
+
+                    // Otherwise let this go through the whole loop
+                    if (cancelToken.IsCancellationRequested) break;
+
+                    if (isLastTry)
+                    {
+                        // Other calls block here while the owner's box is open, then reuse its
+                        // answer.
+                        if (ShowOrWaitForErrorMessageBox(callId))
+                        {
+                            // The loop's ++ then makes this 1, so later rounds make 4 attempts, with
+                            // waits starting at 2 s.
+                            curRetryCount = 0;
+                        }
+                        else
+                        {
+                            break;
+                        }
+                    }
                 }
 
-                // Otherwise let this go through the whole loop
-                if (cancelToken.IsCancellationRequested) break;
-
-                if (isLastTry)
+                // Reached when cancelled or when the user chose not to retry.
+                return null;
+            }
+            finally
+            {
+                // However this call ends (success, cancel, the user's No or an escaping exception),
+                // it releases the prompt it owns, so a later failure prompts again.
+                lock (ThreadLock)
                 {
-                    // Other threads block here while the owner's box is open, then reuse its
-                    // answer.
-                    ShowOrWaitForErrorMessageBox();
-                    if (_shouldRetry)
-                    {
-                        // The loop's ++ then makes this 1, so later rounds make 4 attempts, with
-                        // waits starting at 2 s.
-                        curRetryCount = 0;
-                    }
-                    else
-                    {
-                        break;
-                    }
+                    if (_masterCallId == callId) _masterCallId = -1;
                 }
             }
-
-            // Reached when cancelled or when the user chose not to retry.
-            return null;
         }
 
         /// <summary>
@@ -92,26 +103,29 @@ namespace OutputUtils
         /// Display code which handles the errors from the web request - should
         /// not include the prefix "Error: "
         /// </summary>
-        private static void ShowOrWaitForErrorMessageBox()
+        /// <returns>the owner's answer, read under the lock: true to retry</returns>
+        private static bool ShowOrWaitForErrorMessageBox(int callId)
         {
             lock (ThreadLock)
             {
                 // Show a new message box if there's:
-                // 1. No master thread yet, OR
-                // 2. This thread already was the master thread and attempted again.
-                if (_masterThreadId == -1 || _masterThreadId == Environment.CurrentManagedThreadId)
+                // 1. No owning call yet, OR
+                // 2. This call already was the owner and attempted again.
+                if (_masterCallId == -1 || _masterCallId == callId)
                 {
-                    _masterThreadId = Environment.CurrentManagedThreadId;
+                    _masterCallId = callId;
                     _shouldRetry = MessageBox.Show(_errorBody, _errorTitle,
                         MessageBoxButton.YesNo) == MessageBoxResult.Yes;
                 }
+                return _shouldRetry;
             }
         }
 
         /// <summary>
-        /// -1 means no thread currently owns the prompt.
+        /// -1 means no call currently owns the prompt.
         /// </summary>
-        private static int _masterThreadId = -1;
+        private static int _masterCallId = -1;
+        private static int _lastCallId;
         private static readonly object ThreadLock = new object();
 
         private static bool _shouldRetry;

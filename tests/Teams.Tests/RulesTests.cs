@@ -31,6 +31,15 @@ namespace Teams.Tests
 		}
 
 		[Fact]
+		public void TeamsChannelsAndChatsWithOneIdAreOneInHashedCollections()
+		{
+			Assert.Single(new HashSet<TeamsTeam> { new TeamsTeam { Id = "t1" }, new TeamsTeam { Id = "t1", DisplayName = "Sales" } });
+			Assert.Single(new HashSet<TeamsChannel> { new TeamsChannel { Id = "c1" }, new TeamsChannel { Id = "c1" } });
+			Assert.Single(new HashSet<TeamsChat> { new TeamsChat { Id = "x1" }, new TeamsChat { Id = "x1", Topic = "Launch" } });
+			Assert.Equal(2, new HashSet<TeamsChat> { new TeamsChat { Id = "x1" }, new TeamsChat { Id = "x2" } }.Count);
+		}
+
+		[Fact]
 		public void PropertyChangedOnlyWhenTheValueChanges()
 		{
 			var chat = new TeamsChat();
@@ -93,6 +102,20 @@ namespace Teams.Tests
 			}, cancelled.Token);
 
 			Assert.Null(result);
+			Assert.Equal(1, calls);
+		}
+
+		[Fact]
+		public async Task RetryerLetsOtherExceptionsEscapeWithoutRetrying()
+		{
+			var calls = 0;
+
+			await Assert.ThrowsAsync<InvalidOperationException>(() => WebRequestRetryer.DoRequestAsync(() =>
+			{
+				++calls;
+				throw new InvalidOperationException("bad request body");
+			}, CancellationToken.None));
+
 			Assert.Equal(1, calls);
 		}
 	}
