@@ -64,9 +64,7 @@ namespace PluginCommon.UI
                 result = requested;
                 window.Close();
             };
-            Action foreground = () => window.Activate();
             viewModel.RequestClose += close;
-            viewModel.RequestForeground += foreground;
             try
             {
                 window.ShowDialog();
@@ -74,7 +72,6 @@ namespace PluginCommon.UI
             finally
             {
                 viewModel.RequestClose -= close;
-                viewModel.RequestForeground -= foreground;
             }
             return result;
         }
