@@ -42,8 +42,7 @@ namespace OutputUtils
                     var isLastTry = curRetryCount == MaxRetries - 1;
                     try
                     {
-                        var returnMessage = await request().ConfigureAwait(false);
-                        return returnMessage;
+                        return await request().ConfigureAwait(false);
                     }
                     catch (HttpRequestException)
                     {
@@ -57,12 +56,8 @@ namespace OutputUtils
                         // retried like a network failure.
                         if (!cancelToken.IsCancellationRequested && !isLastTry) await Task.Delay((1 << curRetryCount) * 1000 + new Random().Next(1001), cancelToken);
                     }
-                    catch
-                    {
-                        // any other exceptions should just entirely escape out
-                        throw;
-                    }
 
+                    // Any other exception escapes uncaught.
                     // Otherwise let this go through the whole loop
                     if (cancelToken.IsCancellationRequested) break;
 

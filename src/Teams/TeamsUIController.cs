@@ -126,14 +126,7 @@ namespace Teams
     public virtual bool ShowDialog(ShareDialogViewModel viewModel, IntPtr parentWindow)
     {
       var shareContent = new ShareDialogContent(viewModel);
-      try
-      {
-        return PluginDialog.ShowPluginDialog(shareContent, parentWindow) == PluginDialogResult.FirstButtonPressed;
-      }
-      catch (System.Exception)
-      {
-        throw;
-      }
+      return PluginDialog.ShowPluginDialog(shareContent, parentWindow) == PluginDialogResult.FirstButtonPressed;
     }
 
     /// <summary>
@@ -149,8 +142,8 @@ namespace Teams
           var progress = new Progress<long>(uploadBytes =>
           {
             // Truncated percentage of fileSize: 512 of 2048 bytes gives 25.
-            var ProgressPct = (int)((double)uploadBytes / (double)fileSize * 100);
-            listener.ReportOutputProgress(ProgressPct, 0);
+            var progressPercent = (int)((double)uploadBytes / fileSize * 100);
+            listener.ReportOutputProgress(progressPercent, 0);
           });
 
           var url = string.Empty;
