@@ -26,12 +26,12 @@ namespace Teams.Graph
 		{
 		}
 
-		protected GraphClientApplication(string authStoragePath, Func<IntPtr> GetParentWindowFunc)
+		protected GraphClientApplication(string authStoragePath, Func<IntPtr> getParentWindowFunc)
 		{
 			_publicClientApp = PublicClientApplicationBuilder.Create(ClientId)
 				.WithAuthority(AzureCloudInstance.AzurePublic, AadAuthorityAudience.AzureAdMultipleOrgs)
 				.WithWindowsDesktopFeatures(new BrokerOptions(BrokerOptions.OperatingSystems.Windows))
-				.WithParentActivityOrWindow(GetParentWindowFunc)
+				.WithParentActivityOrWindow(getParentWindowFunc)
 				.WithRedirectUri(RedirectUri)
 				.Build();
 

@@ -37,14 +37,12 @@ namespace Teams.ViewModels
 
       // Remove own id from members list so that the chat name
       // only shows the names of the other members
-      if (teamMembers != null && teamMembers.Count > 1)
+      if (teamMembers.Count > 1)
       {
-        List<TeamsChatMember> temp = new List<TeamsChatMember>();
-        temp.AddRange(teamMembers.Where(member => member.Id != selfId));
-        teamMembers = temp;
+        teamMembers = teamMembers.Where(member => member.Id != selfId).ToList();
       }
 
-      var lastMember = teamMembers?.LastOrDefault();
+      var lastMember = teamMembers.LastOrDefault();
 
       foreach (TeamsChatMember chatMember in teamMembers)
       {
