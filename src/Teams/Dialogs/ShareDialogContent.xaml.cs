@@ -1,15 +1,5 @@
-using System;
 using System.Windows;
-using Teams.Graph;
-using Teams.Properties;
-using PluginCommon;
-using System.Windows.Controls;
-using String = System.String;
-using Teams.ViewModels;
 using PluginCommon.UI;
-using Microsoft.Graph;
-using Microsoft.Kiota.Abstractions.Serialization;
-using Teams.Dialogs;
 
 namespace Teams.Dialogs
 {
