@@ -25,6 +25,7 @@ namespace Teams.Tests
 
 		readonly GraphServer _server = new GraphServer("token-1", "me");
 		readonly TeamsApi _api;
+		readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
 		readonly string _recording;
 
 		public TeamsApiTests()
@@ -61,14 +62,17 @@ namespace Teams.Tests
 			var httpClient = GraphClientFactory.Create(finalHandler: new HttpClientHandler());
 			_api = new TeamsApi(new GraphServiceClient(httpClient, new BaseBearerTokenAuthenticationProvider(tokenProvider), _server.BaseUrl));
 
-			var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
-			_recording = Path.Combine(folder, "Demo take.mp4");
+			_recording = Path.Combine(_folder, "Demo take.mp4");
 			var bytes = new byte[3_500_000];
 			new Random(7).NextBytes(bytes);
 			File.WriteAllBytes(_recording, bytes);
 		}
 
-		public void Dispose() => _server.Dispose();
+		public void Dispose()
+		{
+			_server.Dispose();
+			Directory.Delete(_folder, true);
+		}
 
 		[Fact]
 		public async Task TeamsLeaveOutArchivedOnes()
